@@ -1,0 +1,40 @@
+using System;
+using System.Threading;
+using UnityEngine;
+
+namespace Plant_all_trees
+{
+    public static class ModLoader
+    {
+        public static GameObject Load;
+
+        /// <summary>
+        /// Entry point for loading outside BepInEx; it waits ten seconds on a worker thread before
+        /// creating the plugin object.
+        /// </summary>
+        public static void Main(string[] args)
+        {
+            InitThreading();
+        }
+
+        public static void InitThreading()
+        {
+            new Thread(delegate()
+            {
+                Thread.Sleep(10000);
+                Init();
+            }).Start();
+        }
+                
+        /// <summary>
+        /// Builds a persistent host object with the plugin attached, so its Awake and Update run
+        /// without BepInEx loading it.
+        /// </summary>
+        public static void Init()
+        {
+            Load = new GameObject("Plant_all_trees");
+            Load.AddComponent<Plant_all_trees>();
+            UnityEngine.Object.DontDestroyOnLoad(Load);
+        }
+    }
+}
