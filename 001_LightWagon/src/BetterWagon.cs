@@ -40,7 +40,7 @@ namespace LightWagon
             // The patch is applied only at startup, so switching the mod on later takes effect
             // after a restart.
             if (modEnabled.Value)
-                harmony.PatchAll(typeof(VagonSetMass_patcher));
+                harmony.CreateClassProcessor(typeof(VagonSetMass_patcher)).Patch();
         }
 
         [HarmonyPatch(typeof(Vagon), "SetMass")]
