@@ -34,9 +34,8 @@ namespace BetterWagonLight
             float useMass = mass;
             if (__instance.IsAttached(Player.m_localPlayer) && context.modEnabled.Value)
             {
-                // Dividing here and again below gives each body m_baseMass / n²; e.g. base 20 over
-                // 4 bodies gives 5, then 1.25 each, 5 in all.
-                useMass = __instance.m_baseMass / m_bodies(__instance).Length;
+                // Like mass, useMass is the whole wagon's; it is shared over the bodies below.
+                useMass = __instance.m_baseMass;
             }
 
             float value = useMass / m_bodies(__instance).Length;
