@@ -119,13 +119,11 @@ namespace Plant_all_trees
             
         }
         /// <summary>
-        /// Note that the second Instantiate replaces the reference from the first, so the returned
-        /// clone is not under the hidden parent and does not carry clone_name.
+        /// The returned clone is under the hidden parent and carries clone_name.
         /// </summary>
         public void ItemCloner(GameObject to_clone, ref GameObject clone, string clone_name, string item_name)
         {
             clone = Prefab.InstantiateClone(to_clone, clone_name);
-            clone = GameObject.Instantiate(to_clone);
             clone.GetComponent<Plant>().m_name = item_name;            
             UnityEngine.Object.DontDestroyOnLoad(clone);
             clone.hideFlags = HideFlags.HideInHierarchy;            
