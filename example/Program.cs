@@ -57,11 +57,13 @@ static class Program
     {
         GameContent.MakePrefabs();
         ModLoader.Main(args);
-        // Main's thread makes the plug-in after ten seconds; the engine hands the component out only once
-        // AddComponent, its Awake included, is done.
+        // Ten seconds on, Main's thread has the plug-in made in a frame on this, the main thread.
         PlantAllTrees plugin;
-        while ((plugin = Volatile.Read(ref ModLoader.Load)?.GetComponent<PlantAllTrees>()) == null)
+        while ((plugin = ModLoader.Load?.GetComponent<PlantAllTrees>()) == null)
+        {
             Thread.Sleep(100);
+            Frame.Play();
+        }
         Frame.Play();
         GameContent.LoadWorld();
         PieceTable cultivator = ObjectDB.instance.m_items.Single(item => item.name == "Cultivator").GetComponent<ItemDrop>().m_itemData.m_shared.m_buildPieces;

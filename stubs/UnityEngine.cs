@@ -1,11 +1,13 @@
-// Stand-in for the Unity engine (namespace UnityEngine), not the engine: objects, components, Awake,
-// copies made by Instantiate and a frame that the host plays with Frame.Play. Only what the plug-ins
-// call and what their jobs need from it.
+// Stand-in for the Unity engine (namespace UnityEngine), not the engine: objects, made on the main thread
+// only, components, Awake, copies made by Instantiate and a frame that the host plays with Frame.Play. Only
+// what the plug-ins call and what their jobs need from it.
 using System;
 using System.Collections;
+using System.Collections.Concurrent;
 using System.Collections.Generic;
 using System.Linq;
 using System.Reflection;
+using System.Threading;
 
 namespace UnityEngine
 {
@@ -14,8 +16,18 @@ namespace UnityEngine
 
     public class Object
     {
-        // ModLoader makes its object on a worker thread, so every change to the engine's objects holds this.
-        internal static readonly object Sync = new object();
+        // The engine's main thread is the one that makes the first object; only it makes objects. The engine's
+        // synchronization context is current on it and runs what other threads post to it at the next frame.
+        internal static readonly Thread MainThread = Thread.CurrentThread;
+        internal static readonly MainThreadContext Context = new MainThreadContext();
+
+        static Object() => SynchronizationContext.SetSynchronizationContext(Context);
+
+        protected Object()
+        {
+            if (Thread.CurrentThread != MainThread)
+                throw new InvalidOperationException($"{GetType().Name} can only be made on the main thread.");
+        }
 
         public virtual string name { get; set; }
         public HideFlags hideFlags { get; set; }
@@ -33,22 +45,19 @@ namespace UnityEngine
         /// </summary>
         public static GameObject Instantiate(GameObject original, Transform parent)
         {
-            lock (Sync)
+            var copy = new GameObject(original.name + "(Clone)") { hideFlags = original.hideFlags };
+            copy.transform.parent = parent;
+            copy.SetActive(original.activeSelf);
+            foreach (Component component in original.GetComponents<Component>().Where(c => !(c is Transform)))
             {
-                var copy = new GameObject(original.name + "(Clone)") { hideFlags = original.hideFlags };
-                copy.transform.parent = parent;
-                copy.SetActive(original.activeSelf);
-                foreach (Component component in original.GetComponents<Component>().Where(c => !(c is Transform)))
-                {
-                    var clone = (Component)Activator.CreateInstance(component.GetType(), true);
-                    CopyFields(component, clone);
-                    copy.Attach(clone);
-                }
-                if (copy.activeInHierarchy)
-                    foreach (Component component in copy.GetComponents<Component>())
-                        GameObject.Send(component, "Awake");
-                return copy;
+                var clone = (Component)Activator.CreateInstance(component.GetType(), true);
+                CopyFields(component, clone);
+                copy.Attach(clone);
             }
+            if (copy.activeInHierarchy)
+                foreach (Component component in copy.GetComponents<Component>())
+                    GameObject.Send(component, "Awake");
+            return copy;
         }
 
         // Public fields are the serialized ones.
@@ -89,8 +98,7 @@ namespace UnityEngine
         {
             this.name = name;
             transform = Attach(new Transform());
-            lock (Sync)
-                All.Add(this);
+            All.Add(this);
         }
 
         public Transform transform { get; }
@@ -102,28 +110,20 @@ namespace UnityEngine
         /// <summary>Wakes the new component when the object is active, as the engine does.</summary>
         public T AddComponent<T>() where T : Component
         {
-            lock (Sync)
-            {
-                T component = Attach(Activator.CreateInstance<T>());
-                if (activeInHierarchy)
-                    Send(component, "Awake");
-                return component;
-            }
+            T component = Attach(Activator.CreateInstance<T>());
+            if (activeInHierarchy)
+                Send(component, "Awake");
+            return component;
         }
 
         public T GetComponent<T>() => GetComponents<T>().FirstOrDefault();
 
-        public T[] GetComponents<T>()
-        {
-            lock (Sync)
-                return m_components.OfType<T>().ToArray();
-        }
+        public T[] GetComponents<T>() => m_components.OfType<T>().ToArray();
 
         internal T Attach<T>(T component) where T : Component
         {
             component.gameObject = this;
-            lock (Sync)
-                m_components.Add(component);
+            m_components.Add(component);
             return component;
         }
 
@@ -175,11 +175,8 @@ namespace UnityEngine
     public static class Resources
     {
         /// <summary>Every object that the engine holds, inactive ones too.</summary>
-        public static Object[] FindObjectsOfTypeAll(Type type)
-        {
-            lock (Object.Sync)
-                return GameObject.All.SelectMany(o => o.GetComponents<Object>().Prepend(o)).Where(type.IsInstanceOfType).ToArray();
-        }
+        public static Object[] FindObjectsOfTypeAll(Type type) =>
+            GameObject.All.SelectMany(o => o.GetComponents<Object>().Prepend(o)).Where(type.IsInstanceOfType).ToArray();
     }
 
     public static class Mathf
@@ -192,17 +189,25 @@ namespace UnityEngine
         public static void Log(object message) => Console.WriteLine(message);
     }
 
-    /// <summary>Not the engine's own: the host's call that plays one frame.</summary>
+    internal sealed class MainThreadContext : SynchronizationContext
+    {
+        internal readonly ConcurrentQueue<(SendOrPostCallback callback, object state)> Posted = new ConcurrentQueue<(SendOrPostCallback, object)>();
+
+        public override void Post(SendOrPostCallback callback, object state) => Posted.Enqueue((callback, state));
+    }
+
+    /// <summary>Not the engine's own: the host's call that plays one frame on the main thread.</summary>
     public static class Frame
     {
-        /// <summary>Update on every enabled behaviour of every active object.</summary>
+        /// <summary>What was posted to the main thread, then Update on every enabled behaviour of every active object.</summary>
         public static void Play()
         {
-            lock (Object.Sync)
-                foreach (GameObject gameObject in GameObject.All.Where(o => o.activeInHierarchy).ToList())
-                    foreach (MonoBehaviour behaviour in gameObject.GetComponents<MonoBehaviour>())
-                        if (behaviour.enabled)
-                            GameObject.Send(behaviour, "Update");
+            while (Object.Context.Posted.TryDequeue(out var posted))
+                posted.callback(posted.state);
+            foreach (GameObject gameObject in GameObject.All.Where(o => o.activeInHierarchy).ToList())
+                foreach (MonoBehaviour behaviour in gameObject.GetComponents<MonoBehaviour>())
+                    if (behaviour.enabled)
+                        GameObject.Send(behaviour, "Update");
         }
     }
 }

@@ -9,8 +9,8 @@ namespace Plant_all_trees
         public static GameObject Load;
 
         /// <summary>
-        /// Entry point for loading outside BepInEx; it waits ten seconds on a worker thread before
-        /// creating the plugin object.
+        /// Entry point for loading outside BepInEx; it waits ten seconds on a worker thread, then
+        /// has the plugin object created on the main thread, which Main is called on.
         /// </summary>
         public static void Main(string[] args)
         {
@@ -19,10 +19,11 @@ namespace Plant_all_trees
 
         public static void InitThreading()
         {
+            SynchronizationContext mainThread = SynchronizationContext.Current;
             new Thread(delegate()
             {
                 Thread.Sleep(10000);
-                Init();
+                mainThread.Post(delegate { Init(); }, null);
             }).Start();
         }
                 

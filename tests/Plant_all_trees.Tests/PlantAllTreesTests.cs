@@ -1,5 +1,6 @@
 using System.IO;
 using System.Linq;
+using System.Threading;
 using Plant_all_trees;
 using UnityEngine;
 using Xunit;
@@ -11,16 +12,21 @@ public class PlantAllTreesTests
     private static readonly Player LocalPlayer;
     private static readonly string[] SaplingNames = { "birch_sapling", "oak_sapling", "ancient_sapling" };
 
-    // The game as the example plays it, from the default settings, with the plug-in started as
-    // ModLoader.Init starts it; the local player is set once the plug-in has turned itself off.
+    // The game as the example plays it, from the default settings, with the plug-in started by
+    // ModLoader.Main, ten seconds on, in a frame on the main thread; the local player is set once the
+    // plug-in has turned itself off.
     static PlantAllTreesTests()
     {
         if (Directory.Exists("BepInEx"))
             Directory.Delete("BepInEx", true);
         GameContent.MakePrefabs();
-        ModLoader.Init();
+        ModLoader.Main(new string[0]);
+        while (ModLoader.Load == null)
+        {
+            Thread.Sleep(100);
+            Frame.Play();
+        }
         Plugin = ModLoader.Load.GetComponent<PlantAllTrees>();
-        Frame.Play();
         GameContent.LoadWorld();
         PlayUntilOff();
         LocalPlayer = GameContent.SpawnPlayer();
