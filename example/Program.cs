@@ -64,7 +64,6 @@ static class Program
             Thread.Sleep(100);
             Frame.Play();
         }
-        Frame.Play();
         GameContent.LoadWorld();
         PieceTable cultivator = ObjectDB.instance.m_items.Single(item => item.name == "Cultivator").GetComponent<ItemDrop>().m_itemData.m_shared.m_buildPieces;
         int gamePieces = cultivator.m_pieces.Count;
