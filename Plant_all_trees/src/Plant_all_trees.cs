@@ -2,7 +2,6 @@ using BepInEx;
 using BepInEx.Configuration;
 using HarmonyLib;
 using System;
-using System.ComponentModel.Design;
 using UnityEngine;
 
 namespace Plant_all_trees

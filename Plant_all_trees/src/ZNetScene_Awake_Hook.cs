@@ -1,5 +1,4 @@
 using HarmonyLib;
-using Plant_all_trees;
 using UnityEngine;
 
 namespace Plant_all_trees
